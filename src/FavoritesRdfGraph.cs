@@ -535,10 +535,11 @@ namespace MapClientGraph
                 SaveEntityDetailsToFavoritePlace(destinationWayPoint, favorite.FavoriteEntity, destinationWayPointId, favoriteEntity.DestinationName, destLat, destLon, favoriteEntity.DestinationName);
 
                 // Save routeMode
+                route.Mode.Clear();
                 if (favoriteEntity.Mode == DirectionRouteMode.Driving)
                 {
-                    // Add appends to the existing modes, so saving a route again adds the mode
-                    // again rather than replacing it. Modes other than these three are not
+                    // The existing modes are cleared first, so saving a route again replaces its
+                    // mode. Modes other than these three are not
                     // written.
                     route.Mode.Add(RdfRouteMode.Driving);
                 }

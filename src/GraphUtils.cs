@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Windows.Storage;
 using DataTypes.Directions;
 using DataTypes.Favorites;
 using Microsoft.Bing.Client.Graph;
