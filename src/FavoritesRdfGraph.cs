@@ -9,10 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Utilities;
 using Windows.Foundation;
-using System.Runtime.CompilerServices;
 using DataTypes.TrafficAlerts;
 using DataTypes.Directions;
-using DataTypes;
 
 namespace MapClientGraph
 {

@@ -10,7 +10,6 @@ namespace MapClientGraph
     using DataTypes.MapSearch;
     using DataTypes.TrafficAlerts;
     using Microsoft.Bing.Client.Graph;
-    using Utilities;
 
     /// <summary>
     /// FavoritesSyncManager is a wrapper class to the actual favorites RDFgraph.

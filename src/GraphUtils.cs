@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DataTypes.Directions;
 using DataTypes.Favorites;
 using Microsoft.Bing.Client.Graph;
-using DataTypes;
 using DataTypes.TrafficAlerts;
 
 namespace MapClientGraph
