@@ -212,8 +212,7 @@ namespace MapClientGraph
         {
             // This waits at most 500 ms and returns false on timeout. Suspension may still finish
             // later; it is not canceled.
-            bool gs = graph.Suspend().AsTask().Wait(500);
-            return gs;
+            return graph.Suspend().AsTask().Wait(500);
         }
 
         /// <summary>
@@ -388,7 +387,7 @@ namespace MapClientGraph
                 // Route waypoints get fixed orders: ids ending in "#Origin" get 0 and ids ending
                 // in "#Destination" get 1, ignoring case. For example, "r1#Destination" gets 1
                 // whatever favoriteEntity.Order is.
-                place.DisplayOrder = entityId.EndsWith("#Origin", StringComparison.OrdinalIgnoreCase) ? (int?)0 : entityId.EndsWith("#Destination", StringComparison.OrdinalIgnoreCase) ? (int?)1 : favoriteEntity.Order;
+                place.DisplayOrder = entityId.EndsWith("#Origin", StringComparison.OrdinalIgnoreCase) ? 0 : entityId.EndsWith("#Destination", StringComparison.OrdinalIgnoreCase) ? 1 : favoriteEntity.Order;
 
                 place.ShowOnMap = favoriteEntity.ShowOnMap;
 
@@ -888,8 +887,6 @@ namespace MapClientGraph
         /// <returns></returns>
         public static async Task<IRdfBingAuthenticationInfo> AcquireBingFdAuthentication()
         {
-            Map.Authentication.MicrosoftAccount.UserIdentityResolver iToMS = new Map.Authentication.MicrosoftAccount.UserIdentityResolver();
-
             Map.Authentication.Account account = Map.Authentication.AccountManager.Instance.PrimaryAccount;
             // The account is read before syncing, so the checks below use the account object
             // obtained before the sync ran.

@@ -93,7 +93,6 @@ namespace MapClientGraph
         public static List<FavoriteablePlace> RetrieveFavoritePlacesFromClientGraph()
         {
             var returnValue = new List<FavoriteablePlace>();
-            var graph = FavoritesRdfGraph.Graph;
             //// Create list of all candidate favorite destinations that we want to check.
             //// basically give me back the places, and I'll return to you the valid ones.
             try
@@ -143,7 +142,6 @@ namespace MapClientGraph
         public static FavoriteablePlace CreateFavorite(string entityId)
         {
             FavoriteablePlace returnValue = null;
-            var graph = FavoritesRdfGraph.Graph;
             IRdfGeoAnnotation rdfAnnotation = FavoritesRdfGraph.LookupAnnotation(entityId);
             if (rdfAnnotation != null)
             {
@@ -491,7 +489,6 @@ namespace MapClientGraph
         public static List<FavoriteablePlace> RetrieveFavoriteRoutesFromClientGraph()
         {
             var returnValue = new List<FavoriteablePlace>();
-            var graph = FavoritesRdfGraph.Graph;
             //// Create list of all candidate favorite destinations/routes that we want to check.
             //// basically give me back the places/routes, and I'll return to you the valid ones.
             try
@@ -612,10 +609,9 @@ namespace MapClientGraph
                 // If we have favorited a route, then the user will at LEAST have seen the alerts available screen on that route
                 // and will have made a decision based on that route.  Thus, we will always have Default as at LEAST
                 // the agent status since we want to remember that decision.
-                TrafficAlertStatusType agentStatusRoute = TrafficAlertStatusType.Default;
                 // Default is always set for saved routes, so the traffic alerts decision the user
                 // made on that route is remembered.
-                routeEntity.TrafficAlertsAgentStatus = agentStatusRoute;
+                routeEntity.TrafficAlertsAgentStatus = TrafficAlertStatusType.Default;
                 routeEntity.DirectionsOptions = routeOptions;
                 routeEntity.OriginName = originPlace.Name;
                 routeEntity.DestinationName = destinationPlace.Name;

@@ -81,8 +81,4 @@ namespace Map.Authentication.MicrosoftAccount
     {
         public string SafeCustomerId { get; set; }
     }
-
-    public class UserIdentityResolver
-    {
-    }
 }
