@@ -517,16 +517,16 @@ namespace MapClientGraph
 
                 route.BingEntityId = RdfString.Create(favoriteEntity.EntityId);
 
-                string originalWayPointId = route.BingEntityId.Value + "#Origin";
+                string originWayPointId = route.BingEntityId.Value + "#Origin";
                 string destinationWayPointId = route.BingEntityId.Value + "#Destination";
 
                 // The first waypoint is reused as the origin and the last as the destination. New
                 // ones are created only when the count is too low, so with exactly one waypoint
                 // the destination is a newly created place and the origin is reused.
-                RdfPlace originalWayPoint = route.WayPoints.Count > 0 ? route.WayPoints[0] as RdfPlace : route.WayPoints.CreatePlace(originalWayPointId);
+                RdfPlace originWayPoint = route.WayPoints.Count > 0 ? route.WayPoints[0] as RdfPlace : route.WayPoints.CreatePlace(originWayPointId);
                 // Origin and destination take the route entity's details, such as order and
                 // description, while the name and original name are the waypoint names.
-                SaveEntityDetailsToFavoritePlace(originalWayPoint, favorite.FavoriteEntity, originalWayPointId, favoriteEntity.OriginName, origLat, origLon, favoriteEntity.OriginName);
+                SaveEntityDetailsToFavoritePlace(originWayPoint, favorite.FavoriteEntity, originWayPointId, favoriteEntity.OriginName, origLat, origLon, favoriteEntity.OriginName);
 
                 RdfPlace destinationWayPoint = route.WayPoints.Count > 1 ? route.WayPoints[route.WayPoints.Count - 1] as RdfPlace : route.WayPoints.CreatePlace(destinationWayPointId);
                 SaveEntityDetailsToFavoritePlace(destinationWayPoint, favorite.FavoriteEntity, destinationWayPointId, favoriteEntity.DestinationName, destLat, destLon, favoriteEntity.DestinationName);
