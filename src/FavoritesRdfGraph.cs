@@ -536,8 +536,7 @@ namespace MapClientGraph
                 if (favoriteEntity.Mode == DirectionRouteMode.Driving)
                 {
                     // The existing modes are cleared first, so saving a route again replaces its
-                    // mode. Modes other than these three are not
-                    // written.
+                    // mode. Modes other than these three are not written.
                     route.Mode.Add(RdfRouteMode.Driving);
                 }
                 else if (favoriteEntity.Mode == DirectionRouteMode.Transit)
